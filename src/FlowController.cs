@@ -128,6 +128,23 @@ public class FlowController : MonoBehaviour
         }
     }
 
+    public void CalibrateButtonClickHandler()
+    {
+        DisableDashboardInput();
+        ShowBackground();
+        ShowLoadingText();
+        SRanipal_Eye_Framework.Instance.StartFramework();
+        HideLoadingText();
+        if (SRanipal_Eye_Framework.Status == SRanipal_Eye_Framework.FrameworkStatus.WORKING)
+        {
+            ShowCalibration();
+        }
+        else
+        {
+            ShowErrorText();
+        }
+    }
+
     public void TryLaunchEyeEULA()
     {
         Process[] localByName = Process.GetProcessesByName("EyeEULA");

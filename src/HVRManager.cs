@@ -19,6 +19,7 @@ public class HVRManager : MonoBehaviour
         if (errorCode == EHVRErrorCode.None)
         {
             Debug.Log("HVR initialized successfully.");
+            m_needShutdown = true;
         }
         else
             Debug.Log("Failed to initialize HVR.");
