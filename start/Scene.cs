@@ -16,6 +16,7 @@ using ViveSR.anipal.Eye.Calibration;
 public class Scene
 {
     public const int Width = 1024, Height = 768;
+    public const string CompanyName = "EyeTracking";
     public const string DashboardKey = "vive.pro.eye.calibration.dashboard";
     /// <summary>The dashboard overlay's width in metres (OpenVRDashboardOverlay's default).</summary>
     public const float OverlayWidthInMeters = 1.5f;
@@ -34,7 +35,7 @@ public class Scene
 
     public static Scene Build()
     {
-        Application.companyName = "EyeTracking";
+        Application.companyName = CompanyName;
         Application.productName = "EyeDashboard";
         Scene s = new Scene();
         s.Make();
