@@ -3,6 +3,7 @@ using System.IO;
 using UnityEngine;
 using Valve.VR;
 using HVR;
+using Microsoft.Win32;
 using ViveSR.anipal.Eye;
 using Xunit;
 
@@ -94,6 +95,15 @@ public abstract class Harness : IDisposable
         Point(control);
         Press();
         Release();
+    }
+
+    /// <summary>Builds with the Steam client's language set in the registry, and removes it after.</summary>
+    protected static void WithSteamLanguage(string language, Action build)
+    {
+        RegistryKey steam = Registry.CurrentUser.CreateSubKey(@"Software\Valve\Steam");
+        steam.SetValue("Language", language);
+        try { build(); }
+        finally { steam.DeleteValue("Language"); }
     }
 
     protected void Ini(string text) { File.WriteAllText(IniPath, text.Replace("|", "\n")); }

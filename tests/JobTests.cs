@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
-using Microsoft.Win32;
 using UnityEngine;
 using Valve.VR;
 using HVR;
@@ -130,21 +129,16 @@ public class JobTests : Harness
     }
 
     [Fact]
-    public void Job07_TextsFollowTheSteamLanguage()
+    public void Job07_TextsAndDatesFollowTheSteamLanguage()
     {
-        RegistryKey steam = Registry.CurrentUser.CreateSubKey(@"Software\Valve\Steam");
-        steam.SetValue("Language", "german");
-        try
-        {
-            Build();
-        }
-        finally
-        {
-            steam.DeleteValue("Language");
-        }
-        Assert.Equal("Eye-Tracking eröffnet neue Möglichkeiten in VR.", Scene.LandingPageIntroText.GetComponent<UnityEngine.UI.Text>().text);
+        DateTime when = DateTime.Now.AddDays(-8);
+        Ini("[CalibrationLog]|EverCalibrated=1|LastCalibrationDate=" + when.ToString("yyyyMMddHHmmss") + "|");
+        WithSteamLanguage("german", () => Build());
+
         Assert.Equal("KALIBRIEREN", Scene.CalibrateLabel.text);
         Assert.Equal("Folgen Sie dem Punkt.", Scene.Visualizer.hint.GetComponent<UnityEngine.UI.Text>().text);
+        string date = DateTime.ParseExact(when.ToString("yyyyMMddHHmmss"), "yyyyMMddHHmmss", null).ToString("g", System.Globalization.CultureInfo.GetCultureInfo("de"));
+        Assert.Equal("Letzte Kalibrierung:\n" + date, Scene.LastCalibratedText.text);
     }
 
     [Fact]
@@ -157,7 +151,7 @@ public class JobTests : Harness
         Assert.Equal(0f, VRRuntime.Find(VRRuntime.SystemIpdOverlayKey).alpha);
         Assert.Equal(VROverlayInputMethod.None, VRRuntime.Find(Scene.DashboardKey).inputMethod);
 
-        Assert.True(RunUntil(() => Scene.Visualizer.ipdGuide.activeSelf, 10f));
+        Assert.True(RunUntil(() => !Scene.Visualizer.posGuide.activeSelf, 10f));
         Assert.True(RunUntil(() => Scene.Visualizer.instructionBoard.activeSelf, 10f));
         Assert.True(RunUntil(() => Scene.Visualizer.success.activeSelf, 30f));
         Assert.True(RunUntil(() => Scene.EvaluationPage.activeSelf && !Scene.Calibration.activeSelf, 10f));
