@@ -9,7 +9,7 @@ using System.Collections.Generic;
 
 namespace Valve.VR
 {
-    public enum EVRInitError { None = 0, Init_HmdNotFound = 108 }
+    public enum EVRInitError { None = 0 }
     public enum EVRApplicationType { VRApplication_Other = 0, VRApplication_Scene = 1, VRApplication_Overlay = 2 }
     public enum EVREventType
     {

@@ -187,9 +187,3 @@ namespace ViveSR.anipal.Eye.Calibration
         }
     }
 }
-
-namespace Vive.Plugin.SR
-{
-    /// <summary>Stand-in for the SR plug-in's overlay component: a plain MonoBehaviour.</summary>
-    public class ViveSR_Experience_Overlay : MonoBehaviour { }
-}

@@ -146,13 +146,12 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public RenderTexture targetTexture;
-        public int renderCount { get; private set; }
 
         public static Camera main { get { return FindObjectOfType<Camera>(); } }
         public static Camera[] allCameras { get { Camera c = main; return c == null ? new Camera[0] : new[] { c }; } }
 
-        /// <summary>Counts the call; nothing is drawn.</summary>
-        public void Render() { renderCount++; }
+        /// <summary>Nothing is drawn.</summary>
+        public void Render() { }
     }
 
     /// <summary>Records the last state played and where in it.</summary>

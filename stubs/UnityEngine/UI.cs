@@ -84,9 +84,9 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerDown = 2, PointerUp = 3, PointerClick = 4 }
+    public enum EventTriggerType { PointerEnter = 0, PointerExit = 1 }
 
-    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, IPointerClickHandler
+    public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     {
         public class TriggerEvent : Events.UnityEvent<BaseEventData> { }
 
@@ -105,9 +105,6 @@ namespace UnityEngine.EventSystems
 
         public void OnPointerEnter(PointerEventData eventData) { Fire(EventTriggerType.PointerEnter, eventData); }
         public void OnPointerExit(PointerEventData eventData) { Fire(EventTriggerType.PointerExit, eventData); }
-        public void OnPointerDown(PointerEventData eventData) { Fire(EventTriggerType.PointerDown, eventData); }
-        public void OnPointerUp(PointerEventData eventData) { Fire(EventTriggerType.PointerUp, eventData); }
-        public void OnPointerClick(PointerEventData eventData) { Fire(EventTriggerType.PointerClick, eventData); }
     }
 }
 
