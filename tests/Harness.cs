@@ -54,6 +54,14 @@ public abstract class Harness : IDisposable
         return Scene;
     }
 
+    /// <summary>Builds, and the user opens the dashboard.</summary>
+    protected void BuildAndOpen()
+    {
+        Build();
+        VRRuntime.OpenDashboard();
+        Frames(1);
+    }
+
     protected static void Frames(int count)
     {
         for (int i = 0; i < count; i++) Engine.Step(Frame);
@@ -113,10 +121,9 @@ public abstract class Harness : IDisposable
     protected void StartCalibration()
     {
         Ini("[UserConfig]|EnableEyeTracking=1|");
-        Build();
         Eyes(0.5f, 0.5f, 0.5f, 0.5f);
-        VRRuntime.OpenDashboard();
-        Frames(2);
+        BuildAndOpen();
+        Frames(1);
         Click(Scene.CalibrateButton);
     }
 

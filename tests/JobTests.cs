@@ -56,9 +56,7 @@ public class JobTests : Harness
     public void Job03_PointerEntersExitsAndClicksPointerUIControls()
     {
         Ini("[UserConfig]|AcceptEULA=1|");
-        Build();
-        VRRuntime.OpenDashboard();
-        Frames(1);
+        BuildAndOpen();
         UnityEngine.UI.Button toggle = Scene.Toggle.GetComponent<UnityEngine.UI.Button>();
 
         Point(toggle);
@@ -89,9 +87,7 @@ public class JobTests : Harness
     public void Job05_ToggleFollowsTheIniAndAClickTurnsEyeTrackingOffAndOn()
     {
         Ini("[UserConfig]|EnableEyeTracking=1|AcceptEULA=1|");
-        Build();
-        VRRuntime.OpenDashboard();
-        Frames(1);
+        BuildAndOpen();
         Assert.True(Scene.Toggle.IsOn);
         Assert.Same(Scene.Toggle.onSprite, Scene.Toggle.targetImage.sprite);
         Assert.True(Scene.CalibrateButton.gameObject.activeSelf);
@@ -188,9 +184,7 @@ public class JobTests : Harness
     public void Job10_ButtonLabelChangesColourOnHover()
     {
         Ini("[UserConfig]|EnableEyeTracking=1|");
-        Build();
-        VRRuntime.OpenDashboard();
-        Frames(1);
+        BuildAndOpen();
         TextColorTransition transition = Scene.CalibrateLabel.GetComponent<TextColorTransition>();
 
         Point(Scene.CalibrateButton);

@@ -126,9 +126,7 @@ public class LandingPageRuleTests : Harness
     public void AClickFiresOnlyWhenReleasedOverTheControlsItWasPressedOn()
     {
         Ini("[UserConfig]|AcceptEULA=1|");
-        Build();
-        VRRuntime.OpenDashboard();
-        Frames(1);
+        BuildAndOpen();
         Vector2 away = new Vector2(0.9f, 0.05f);
 
         Point(Scene.Toggle);
@@ -147,9 +145,7 @@ public class LandingPageRuleTests : Harness
     [Fact]
     public void TheToggleWithoutAcceptedEulaStaysOffAndWritesNothing()
     {
-        Build();
-        VRRuntime.OpenDashboard();
-        Frames(1);
+        BuildAndOpen();
 
         Click(Scene.Toggle);
 
