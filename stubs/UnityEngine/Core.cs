@@ -26,7 +26,6 @@ namespace UnityEngine
             return aNull || bNull ? aNull && bNull : ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
-        public static implicit operator bool(Object o) { return o != null; }
         public override bool Equals(object o) { return ReferenceEquals(this, o); }
         public override int GetHashCode() { return base.GetHashCode(); }
 
@@ -343,9 +342,6 @@ namespace UnityEngine
         internal static readonly List<GameObject> objects = new List<GameObject>();
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly Dictionary<string, MethodInfo> messages = new Dictionary<string, MethodInfo>();
-
-        /// <summary>Every live object, in creation order.</summary>
-        public static IEnumerable<GameObject> Objects { get { return objects.ToArray(); } }
 
         /// <summary>Runs one frame of deltaTime seconds; false once the application has quit.</summary>
         public static bool Step(float deltaTime)
