@@ -346,7 +346,7 @@ namespace UnityEngine
         /// <summary>Runs one frame of deltaTime seconds; false once the application has quit.</summary>
         public static bool Step(float deltaTime)
         {
-            if (Application.quitting) return false;
+            if (Application.isQuitting) return false;
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             Time.frameCount++;
@@ -361,8 +361,8 @@ namespace UnityEngine
             foreach (Coroutine c in coroutines.ToArray()) c.Step();
             coroutines.RemoveAll(c => c.done);
             Input.EndFrame();
-            if (Application.quitting) Shutdown();
-            return !Application.quitting;
+            if (Application.isQuitting) Shutdown();
+            return !Application.isQuitting;
         }
 
         /// <summary>Runs frames in real time until Application.Quit; beforeFrame runs at the start of each.</summary>
@@ -381,7 +381,7 @@ namespace UnityEngine
                 last = now;
                 if (!Step(dt)) break;
             } while (true);
-            return Application.exitCode;
+            return Application.quitCode;
         }
 
         /// <summary>OnApplicationQuit for every active behaviour, then every object is destroyed.</summary>
@@ -409,8 +409,8 @@ namespace UnityEngine
             Time.time = 0f;
             Time.deltaTime = 0f;
             Time.frameCount = 0;
-            Application.quitting = false;
-            Application.exitCode = 0;
+            Application.isQuitting = false;
+            Application.quitCode = 0;
             Application.targetFrameRate = -1;
             Input.EndFrame();
         }

@@ -26,8 +26,10 @@ namespace UnityEngine
 
     public static class Application
     {
-        internal static bool quitting;
-        internal static int exitCode;
+        /// <summary>Set by Quit: the frame loop ends after this frame.</summary>
+        public static bool isQuitting { get; internal set; }
+        /// <summary>The code the program exits with.</summary>
+        public static int quitCode { get; internal set; }
 
         public static int targetFrameRate { get; set; } = -1;
         public static string companyName { get; set; } = "DefaultCompany";
@@ -53,15 +55,13 @@ namespace UnityEngine
         /// <summary>Ends the frame loop after this frame; the program exits with exitCode.</summary>
         public static void Quit(int exitCode)
         {
-            if (quitting) return;
-            quitting = true;
-            Application.exitCode = exitCode;
+            if (isQuitting) return;
+            isQuitting = true;
+            quitCode = exitCode;
         }
 
         public static void Quit() { Quit(0); }
 
-        public static bool isQuitting { get { return quitting; } }
-        public static int quitCode { get { return exitCode; } }
     }
 
     public static class Debug
