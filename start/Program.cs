@@ -79,8 +79,8 @@ public static class Program
 
     static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
-    /// <summary>Prints the active UI objects with their texts, the toggle's state, and where each
-    /// PointerUI and EyeUI control lies on the overlay.</summary>
+    /// <summary>Prints the active UI objects with their texts, the toggle's state, where each
+    /// PointerUI and EyeUI control lies on the overlay, and which controls and labels are lit.</summary>
     static void Show(Scene scene)
     {
         Console.WriteLine("---- screen (dashboard " + (VRRuntime.DashboardVisible ? "open" : "closed") + ") ----");
@@ -106,12 +106,19 @@ public static class Program
             if (go.CompareTag("EyeUI"))
             {
                 Vector3 g = Scene.GazeAt(uv);
-                line += string.Format(CultureInfo.InvariantCulture, ", gaze {0:0.###} {1:0.###} {2:0.###}{3}", g.x, g.y, g.z,
-                    s.targetGraphic.color == s.colors.highlightedColor && s.colors.highlightedColor != s.colors.normalColor ? ", lit" : "");
+                line += string.Format(CultureInfo.InvariantCulture, ", gaze {0:0.###} {1:0.###} {2:0.###}", g.x, g.y, g.z);
             }
-            line += "]";
+            line += (Lit(s.targetGraphic.color, s.colors.normalColor, s.colors.highlightedColor) ? ", lit" : "") + "]";
         }
+        TextColorTransition transition = go.GetComponent<TextColorTransition>();
+        if (transition != null && Lit(text.color, transition.normalColor, transition.highlightedColor)) line += " [lit]";
         Console.WriteLine(line);
         for (int i = 0; i < t.childCount; i++) Print(t.GetChild(i), indent + "  ");
+    }
+
+    /// <summary>Whether a control or label shows its highlighted colour: the pointer or gaze is on it.</summary>
+    static bool Lit(Color color, Color normal, Color highlighted)
+    {
+        return color == highlighted && highlighted != normal;
     }
 }

@@ -52,6 +52,7 @@ public class Scene
         Add<WindowManager>("WindowManager");
         Add<EventSystem>("EventSystem");
         Add<SRanipal_Eye_Framework>("SRanipal_Eye_Framework");
+        Add<SRanipal_EyeTrackingSettingSample>("SRanipal_EyeTrackingSettingSample");
 
         Texture = new RenderTexture(Width, Height, 24);
         Camera camera = Add<Camera>("UICamera");

@@ -248,7 +248,7 @@ public class JobTests : Harness
     [Fact]
     public void Job14_SpaceTurnsEyeTrackingOffAndZeroTurnsItOn()
     {
-        new GameObject("Sample").AddComponent<SRanipal_EyeTrackingSettingSample>();
+        Build();
 
         Input.PressKey(KeyCode.Space);
         Frames(1);

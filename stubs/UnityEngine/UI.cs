@@ -135,11 +135,11 @@ namespace UnityEngine.UI
         public Color highlightedColor;
     }
 
-    /// <summary>Tints its target graphic while the pointer is over it.</summary>
+    /// <summary>Tints its target graphic while the pointer is over it (by default in Unity's colours).</summary>
     public class Selectable : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     {
         public Graphic targetGraphic;
-        public ColorBlock colors = new ColorBlock { normalColor = Color.white, highlightedColor = Color.white };
+        public ColorBlock colors = new ColorBlock { normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f) };
 
         public virtual void OnPointerEnter(PointerEventData eventData)
         {
