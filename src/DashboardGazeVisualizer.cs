@@ -73,6 +73,10 @@ public class DashboardGazeVisualizer : MonoBehaviour
             gazeRay.origin = hmdObject.transform.TransformPoint(gazeRay.origin);
             gazeRay.direction = hmdObject.transform.TransformDirection(gazeRay.direction);
         }
+        else
+        {
+            return;
+        }
 
         // Perform ray-casting from eye-gaze
         VROverlayIntersectionParams_t intersectionParams = new VROverlayIntersectionParams_t();

@@ -148,6 +148,7 @@ public class FlowController : MonoBehaviour
     public void TryLaunchEyeEULA()
     {
         Process[] localByName = Process.GetProcessesByName("EyeEULA");
+        foreach (Process process in localByName) process.Dispose();
         if (localByName.Length == 0)
         {
             string eulaPath = Path.Combine(Directory.GetParent(Directory.GetParent(Application.dataPath).FullName).FullName, "eye_eula/EyeEULA.exe");
@@ -157,6 +158,7 @@ public class FlowController : MonoBehaviour
                 myNewProcess.StartInfo.FileName = eulaPath;
                 myNewProcess.StartInfo.Arguments = "-batchmode";
                 myNewProcess.Start();
+                myNewProcess.Dispose();
             }
         }
     }

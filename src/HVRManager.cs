@@ -15,7 +15,7 @@ public class HVRManager : MonoBehaviour
     {
         var errorCode = EHVRErrorCode.None;
 
-        HVRClass.Init(ref errorCode, EHVRApplicationType.VRApplication_Overlay);
+        HVRClass.Init(ref errorCode, m_appType);
         if (errorCode == EHVRErrorCode.None)
         {
             Debug.Log("HVR initialized successfully.");

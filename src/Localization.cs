@@ -227,6 +227,7 @@ public class Localization : MonoBehaviour
             return string.Empty;
         }
         var value = key.GetValue("Language");
+        key.Close();
         if (value == null)
         {
             return string.Empty;

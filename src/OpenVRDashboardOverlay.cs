@@ -896,7 +896,7 @@ public class OpenVRDashboardOverlay : MonoBehaviour
         // Without force, an upload happens only while the overlay is visible and after something
         // marked the texture dirty.
         if (!force && (!isOverlayVisible || !m_isOverlayTextureDirty)) return;
-        if (!isOverlayCreated || !EnsureVROverlay()) return;
+        if (!isOverlayCreated || !EnsureVROverlay() || m_overlayTexture == null) return;
 
         // The native handle is re-read at each submit instead of using the one cached when the
         // texture was assigned.
@@ -922,7 +922,7 @@ public class OpenVRDashboardOverlay : MonoBehaviour
         // Without force, the thumbnail is uploaded only while the dashboard is open and the
         // texture is dirty.
         if (!force && (!isDashboardActive || !m_isThumbnailTextureDirty)) return;
-        if (!isOverlayCreated || !EnsureVROverlay()) return;
+        if (!isOverlayCreated || !EnsureVROverlay() || m_thumbnailTexture == null) return;
 
         m_thumbnailTextureStruct.handle = m_thumbnailTexture.GetNativeTexturePtr();
         m_isThumbnailTextureDirty = false;
@@ -975,9 +975,9 @@ public class OpenVRDashboardOverlay : MonoBehaviour
             return;
         }
 
-        // Positions outside 0..1 are ignored entirely, so no enter, exit, down or up events fire
-        // for that call.
-        if (x < 0 || x > 1 || y < 0 || y > 1)
+        // Positions outside 0..1 (mouse-event y scaled back by width/height) are ignored entirely,
+        // so no enter, exit, down or up events fire for that call.
+        if (x < 0 || x > 1 || y < 0 || (isPosFromMouseEvent ? y * m_overlayTexture.width / m_overlayTexture.height : y) > 1)
         {
             return;
         }

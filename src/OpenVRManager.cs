@@ -59,6 +59,7 @@ public class OpenVRManager : MonoBehaviour
             {
                 Debug.Log("Failed to initialize OpenVR " + m_appType + " : " + initError);
                 Application.Quit();
+                return;
             }
 
             Debug.Log("OpenVR initialized successfully");

@@ -163,3 +163,41 @@ public class LandingPageRuleTests : Harness
         Assert.Equal("Follow the dot.", Scene.Visualizer.hint.GetComponent<UnityEngine.UI.Text>().text);
     }
 }
+
+public class OverlayRuleTests : Harness
+{
+    [Fact]
+    public void WithoutOneTextureTheOtherIsStillSubmittedAndPointingStillWorks()
+    {
+        BuildAndOpen();
+        VRRuntime.Overlay overlay = VRRuntime.Find(Scene.DashboardKey);
+
+        Scene.Overlay.overlayTexture = null;
+        int thumbnail = overlay.thumbnail.textureSubmits;
+        Frames(2);
+        Assert.Equal(thumbnail + 2, overlay.thumbnail.textureSubmits);
+
+        Scene.Overlay.overlayTexture = Scene.Texture;
+        Scene.Overlay.thumbnailTexture = null;
+        UnityEngine.UI.Button toggle = Scene.Toggle.GetComponent<UnityEngine.UI.Button>();
+        Point(toggle);
+        Assert.Equal(toggle.colors.highlightedColor, toggle.targetGraphic.color);
+    }
+
+    [Fact]
+    public void ATallOverlayTakesThePointerDownToItsBottom()
+    {
+        Ini("[UserConfig]|EnableEyeTracking=1|");
+        Build();
+        Scene.Overlay.gameObject.SetActive(false);
+        Scene.Overlay.overlayTexture = new RenderTexture(Scene.Height, Scene.Width, 24);
+        Scene.Overlay.gameObject.SetActive(true);
+        VRRuntime.OpenDashboard();
+        Frames(1);
+
+        // The Calibrate button's centre, 512 across and 190 up, on a 768 by 1024 texture.
+        Point(new Vector2(512f / Scene.Height, 1f - 190f / Scene.Width));
+
+        Assert.Equal(Scene.CalibrateButton.colors.highlightedColor, Scene.CalibrateButton.targetGraphic.color);
+    }
+}

@@ -188,6 +188,7 @@ namespace ViveSR.anipal.Eye.Calibration
             }
 
             bool isBad = false;
+            Error badError = Error.WORK;
 
             animator.StartAnimation();
 
@@ -201,7 +202,8 @@ namespace ViveSR.anipal.Eye.Calibration
                 yield return new WaitUntil(() => SRanipal_Eye_Calibration.GetError(CalibrationHandle, out error));
 
                 // A bad point does not stop the loop; all five are still shown and the run fails
-                // afterwards with the last point's error.
+                // afterwards with the first bad point's error.
+                if (!isBad) badError = error;
                 isBad |= error != Error.WORK;
 
                 // Outro Animation
@@ -211,7 +213,7 @@ namespace ViveSR.anipal.Eye.Calibration
 
             if (isBad)
             {
-                this.ResultErrorCode = error;
+                this.ResultErrorCode = badError;
                 Release(CalibrationHandle);
                 calibrationComplete.Invoke(result);
                 yield break;

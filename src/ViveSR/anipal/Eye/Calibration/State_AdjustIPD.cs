@@ -47,9 +47,8 @@ namespace ViveSR.anipal.Eye.Calibration
                 // Scaled by 1000 so it can be compared with minIPD and maxIPD.
                 float currentIPD = SRanipal_SteamVRUtils.GetSystemIPD() * 1000;
 
-                // Validity here is gated on gaze origin, even though the values read below are
-                // pupil positions.
-                if (verboseData.left.GetValidity(SingleEyeDataValidity.SINGLE_EYE_DATA_GAZE_ORIGIN_VALIDITY) && verboseData.right.GetValidity(SingleEyeDataValidity.SINGLE_EYE_DATA_GAZE_ORIGIN_VALIDITY))
+                // Gated on the validity of the pupil positions that are read below.
+                if (verboseData.left.GetValidity(SingleEyeDataValidity.SINGLE_EYE_DATA_PUPIL_POSITION_IN_SENSOR_AREA_VALIDITY) && verboseData.right.GetValidity(SingleEyeDataValidity.SINGLE_EYE_DATA_PUPIL_POSITION_IN_SENSOR_AREA_VALIDITY))
                 {
                     noDataTimer = 0;
 
