@@ -88,8 +88,8 @@ public class DashboardGazeVisualizer : MonoBehaviour
         intersectionParams.vDirection.v2 = -gazeRay.direction.z;
         intersectionParams.eOrigin = compositor.GetTrackingSpace();
         VROverlayIntersectionResults_t intersectionResults = new VROverlayIntersectionResults_t();
-        bool hasNew = overlay.ComputeOverlayIntersection(dashboardOverlay.overlayHandle, ref intersectionParams, ref intersectionResults);
-        if (hasNew)
+        bool hasIntersection = overlay.ComputeOverlayIntersection(dashboardOverlay.overlayHandle, ref intersectionParams, ref intersectionResults);
+        if (hasIntersection)
         {
             // Update mouse position on UI
             UpdateSimulatedMouse(intersectionResults.vUVs.v0, intersectionResults.vUVs.v1);

@@ -192,8 +192,8 @@ public class FlowController : MonoBehaviour
         lastCalibratedTimeText.text = Localization.data.eye_dashboard_landing_last_calibration + ":\n";
         if (timeDifference.Days > 7)
         {
-            System.Globalization.CultureInfo curretnCultureInfo = Localization.GetCultureInfo();
-            lastCalibratedTimeText.text += lastCalDate.ToString("g", curretnCultureInfo);
+            System.Globalization.CultureInfo currentCultureInfo = Localization.GetCultureInfo();
+            lastCalibratedTimeText.text += lastCalDate.ToString("g", currentCultureInfo);
         }
         else if (timeDifference.Days <= 7 && timeDifference.Days >= 1)
         {

@@ -931,16 +931,16 @@ public class OpenVRDashboardOverlay : MonoBehaviour
     #region Input
 
     /// <summary>Stores the mouse position on the overlay from a mouse event.</summary>
-    private void UpdateMouseData(VREvent_Mouse_t mD)
+    private void UpdateMouseData(VREvent_Mouse_t mouseData)
     {
-        m_mousePosOnOverlay.x = mD.x;
-        m_mousePosOnOverlay.y = mD.y;
+        m_mousePosOnOverlay.x = mouseData.x;
+        m_mousePosOnOverlay.y = mouseData.y;
     }
 
     /// <summary>Stores the state of the mouse button from a mouse event.</summary>
-    private void UpdateMouseData(VREvent_Mouse_t mD, bool state)
+    private void UpdateMouseData(VREvent_Mouse_t mouseData, bool state)
     {
-        switch ((EVRMouseButton)mD.button)
+        switch ((EVRMouseButton)mouseData.button)
         {
             case EVRMouseButton.Left:
                 {

@@ -14,14 +14,14 @@ public class Test : MonoBehaviour
     public void EnableCalibration()
     {
         calibration.SetActive(true);
-        foreach (ViveSR_Experience_Overlay optionSlider in overlays)
-            optionSlider.enabled = true;
+        foreach (ViveSR_Experience_Overlay overlay in overlays)
+            overlay.enabled = true;
     }
 
     public void DisableCalibration()
     {
         calibration.SetActive(false);
-        foreach (ViveSR_Experience_Overlay optionSlider in overlays)
-            optionSlider.enabled = false;
+        foreach (ViveSR_Experience_Overlay overlay in overlays)
+            overlay.enabled = false;
     }
 }

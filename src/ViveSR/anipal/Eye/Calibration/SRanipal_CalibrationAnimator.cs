@@ -51,8 +51,8 @@ namespace ViveSR.anipal.Eye.Calibration
         public void IntroAnimation(Vector3 CalibrationPoint)
         {
             // The first point appears in place; later points move from wherever the last one sat.
-            bool redCannonball = CalibrationPoint == SRanipal_CalibrationProcesser.CalibrationPoints[0];
-            StartCoroutine(redCannonball ? AppearAnimation(CalibrationPoint) : TransitionAnimation(CalibrationPoint));
+            bool isFirstPoint = CalibrationPoint == SRanipal_CalibrationProcesser.CalibrationPoints[0];
+            StartCoroutine(isFirstPoint ? AppearAnimation(CalibrationPoint) : TransitionAnimation(CalibrationPoint));
         }
 
         public void OutroAnimation()
