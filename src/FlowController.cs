@@ -83,7 +83,7 @@ public class FlowController : MonoBehaviour
     private void UpdateLandingPageButton()
     {
         int enableEyeTrackingValue = GetIniValueInt(userConfigSection, enableEyeTrackingKey, 0, GetIniFilePath());
-        bool enableEyeTracking = (enableEyeTrackingValue == 1) ? true : false;
+        bool enableEyeTracking = enableEyeTrackingValue == 1;
         enableToggle.IsOn = enableEyeTracking;
     }
 

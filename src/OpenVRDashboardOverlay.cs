@@ -333,7 +333,7 @@ public class OpenVRDashboardOverlay : MonoBehaviour
             if (m_overlayTexture is RenderTexture)
             {
                 m_isOverlayRenderTexture = true;
-                ((RenderTexture)(m_overlayTexture)).colorBuffer.GetNativeRenderBufferPtr();
+                ((RenderTexture)m_overlayTexture).colorBuffer.GetNativeRenderBufferPtr();
             }
             else
             {
@@ -455,7 +455,7 @@ public class OpenVRDashboardOverlay : MonoBehaviour
         if (!force && ms_mouseScale == m_mouseScale) return;
         // x stays 1 while y becomes height divided by width, so SteamVR reports mouse y in
         // 0..height/width. Example: a 1024×512 texture gives a scale of (1, 0.5).
-        m_mouseScale.y = m_overlayTexture != null ? ((float)(m_overlayTexture.height)) / ((float)(m_overlayTexture.width)) : 1f;
+        m_mouseScale.y = m_overlayTexture != null ? (float)m_overlayTexture.height / m_overlayTexture.width : 1f;
 
         ms_mouseScale = m_mouseScale;
         var mouseScale = new HmdVector2_t() { v0 = m_mouseScale.x, v1 = m_mouseScale.y };
@@ -985,7 +985,7 @@ public class OpenVRDashboardOverlay : MonoBehaviour
         // Mouse-event y arrives in 0..height/width because of the mouse scale, so it is divided by
         // heightScale to reach 0..1, and y is flipped in both cases. Example: 1024×512 texture, y
         // 0.25 gives 512 × (1 − 0.25/0.5) = 256.
-        float heightScale = ((float)(m_overlayTexture.height)) / ((float)(m_overlayTexture.width));
+        float heightScale = (float)m_overlayTexture.height / m_overlayTexture.width;
         m_mousePosOnCanvas.x = m_overlayTexture.width * x;
         m_mousePosOnCanvas.y = isPosFromMouseEvent ? m_overlayTexture.height * (1f - y / heightScale) : m_overlayTexture.height * (1f - y);
         PointerEventData pointerData = new PointerEventData(EventSystem.current)

@@ -148,10 +148,8 @@ namespace ViveSR.anipal.Eye.Calibration
         /// </summary>
         float EaseFocusPointScale_BackEase(float f) // f: {0~1}
         {
-            float func;
             float f_prime = 1.0f - f;
-            func = 1.0f - ((f_prime * f_prime * f_prime) - (f_prime * Mathf.Sin(f_prime * Mathf.PI)));
-            return func;
+            return 1.0f - ((f_prime * f_prime * f_prime) - (f_prime * Mathf.Sin(f_prime * Mathf.PI)));
         }
 
         /// <summary>
@@ -159,9 +157,7 @@ namespace ViveSR.anipal.Eye.Calibration
         /// </summary>
         float EaseFocusPointScale_QuadraticEase(float f) // f: {0~1}
         {
-            float func;
-            func = -(f * (f - 2));
-            return func;
+            return -(f * (f - 2));
         }
         #endregion
     }

@@ -61,7 +61,7 @@ namespace ViveSR.anipal.Eye.Calibration
                     // distance is recomputed so that the clamped IPD drives both IPDOk and the
                     // handle. For example, current 64 and offset -3 give 61, so distance becomes
                     // (62 - 64) / 30 + 1 ≈ 0.933.
-                    if ((currentIPD + IPDOffset) < minIPD)
+                    if (adjustedIPD < minIPD)
                         distance = ((minIPD - currentIPD) / 30f) + 1;
                     if (adjustedIPD > maxIPD)
                         distance = ((maxIPD - currentIPD) / 30f) + 1;
@@ -173,15 +173,15 @@ namespace ViveSR.anipal.Eye.Calibration
         /// </summary>
         float calcIPDOffset(float currentIPDSetting)
         {
-            float centerIPD = (66f);
+            float centerIPD = 66f;
             float distance;
             if (currentIPDSetting > centerIPD)
             {
-                distance = IPDErrorTolerance * (((currentIPDSetting - centerIPD) / (72f - centerIPD)));
+                distance = IPDErrorTolerance * ((currentIPDSetting - centerIPD) / (72f - centerIPD));
             }
             else if (currentIPDSetting < centerIPD)
             {
-                distance = -IPDErrorTolerance * (((centerIPD - currentIPDSetting) / (centerIPD - 60f)));
+                distance = -IPDErrorTolerance * ((centerIPD - currentIPDSetting) / (centerIPD - 60f));
             }
             else
             {
