@@ -210,7 +210,7 @@ public class Localization : MonoBehaviour
                 tempCode.localization = "sv";
                 tempCode.culture = "sv";
                 break;
-            case "english": // Exlicitly map 'english' case.
+            case "english": // Explicitly map 'english' case.
             default:
                 tempCode.localization = "en";
                 tempCode.culture = "en-US";

@@ -641,7 +641,7 @@ public class OpenVRDashboardOverlay : MonoBehaviour
 
     #endregion
 
-    #region Ohter Methods
+    #region Other Methods
 
     /// <summary>
     /// Initialize CVROverlay if it's null.
